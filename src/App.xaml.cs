@@ -61,9 +61,9 @@ namespace SilverlightApplication1
             try
             {
                 string errorMsg = e.ExceptionObject.Message + e.ExceptionObject.StackTrace;
-                // Double quotes and line breaks are escaped so the message can sit inside the
-                // JavaScript string literal below.
-                errorMsg = errorMsg.Replace('"', '\'').Replace("\r\n", @"\n");
+                // Backslashes, double quotes and line breaks are escaped so the message can sit
+                // inside the JavaScript string literal below.
+                errorMsg = errorMsg.Replace(@"\", @"\\").Replace('"', '\'').Replace("\r\n", @"\n").Replace("\n", @"\n");
 
                 // Throwing in the page's script surfaces the error through the browser's own error
                 // reporting.

@@ -175,9 +175,10 @@ namespace SilverlightApplication1
 
         private void listBoxSongs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Setting the caption to Play makes the click handler treat this as a new start rather
-            // than a pause.
+            // Setting the caption to Play and clearing paused makes the click handler treat this as
+            // a new start rather than a pause or a resume.
             buttonPlay.Content = "Play";
+            paused = false;
             button1_Click(new object(), new RoutedEventArgs());
         }
 
@@ -189,15 +190,15 @@ namespace SilverlightApplication1
             if (PlayingDeckA)
             {
                 // Trailing zeros of the fractional seconds are trimmed, so 00:01:05.5000000 shows
-                // as 00:01:05.5.
-                textBlockTime.Text = mediaElementDeckA.Position.ToString().TrimEnd((char)'0');
+                // as 00:01:05.5 and a whole second such as 00:01:00 stays as it is.
+                textBlockTime.Text = mediaElementDeckA.Position.ToString(@"hh\:mm\:ss\.FFFFFFF").TrimEnd((char)'.');
                 // Only the background slider follows playback; moving sliderSeek here would raise
                 // ValueChanged and seek.
                 sliderSeekBackground.Value = mediaElementDeckA.Position.TotalSeconds;
             }
             else
             {
-                textBlockTime.Text = mediaElementDeckB.Position.ToString().TrimEnd((char)'0');
+                textBlockTime.Text = mediaElementDeckB.Position.ToString(@"hh\:mm\:ss\.FFFFFFF").TrimEnd((char)'.');
                 sliderSeekBackground.Value = mediaElementDeckB.Position.TotalSeconds;
             }
 
@@ -362,8 +363,8 @@ namespace SilverlightApplication1
             try
             {
                 paused = false;
-                // Past either end the list box setter throws; the empty catch leaves the selection
-                // unchanged.
+                // Past the last track the list box setter throws; the empty catch leaves the selection
+                // unchanged. Previous stops at the first track, since -1 would clear the selection.
                 listBoxSongs.SelectedIndex = listBoxSongs.SelectedIndex + 1;
             }
             catch { }
@@ -374,7 +375,7 @@ namespace SilverlightApplication1
             try
             {
                 paused = false;
-                listBoxSongs.SelectedIndex = listBoxSongs.SelectedIndex - 1;
+                listBoxSongs.SelectedIndex = Math.Max(listBoxSongs.SelectedIndex - 1, 0);
             }
             catch { }
         }

@@ -113,12 +113,15 @@ public sealed class PlayerTests : IDisposable
     }
 
     [Fact]
-    public void PickingASongPlaysIt()
+    public void PickingASongPlaysItEvenWhenPaused()
     {
         Open("&GUID=1");
         var page = Until("select listBoxSongs 1", p => p["mediaElementDeckA"].StartsWith("Playing"));
         Assert.EndsWith("/Two.wav&GUID=1", page["mediaElementDeckA"]);
         Assert.Equal("One.wav, *Two.wav", page["listBoxSongs"]);
+        Send("click buttonPlay");
+        page = Until("select listBoxSongs 0", p => p["mediaElementDeckA"].StartsWith("Playing"));
+        Assert.EndsWith("/One.wav&GUID=1", page["mediaElementDeckA"]);
     }
 
     [Fact]
