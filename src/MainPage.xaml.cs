@@ -364,7 +364,7 @@ namespace SilverlightApplication1
             {
                 paused = false;
                 // Past the last track the list box setter throws; the empty catch leaves the selection
-                // unchanged. Previous stops at the first track, since -1 would clear the selection.
+                // unchanged.
                 listBoxSongs.SelectedIndex = listBoxSongs.SelectedIndex + 1;
             }
             catch { }
@@ -375,6 +375,7 @@ namespace SilverlightApplication1
             try
             {
                 paused = false;
+                // Stops at the first track, since -1 would clear the selection.
                 listBoxSongs.SelectedIndex = Math.Max(listBoxSongs.SelectedIndex - 1, 0);
             }
             catch { }
