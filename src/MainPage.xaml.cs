@@ -47,8 +47,8 @@ namespace SilverlightApplication1
 
         private void ConnectEvents()
         {
-            mediaElementDeckA.CurrentStateChanged += new RoutedEventHandler(mediaElement1_CurrentStateChanged);
-            mediaElementDeckB.CurrentStateChanged += new RoutedEventHandler(mediaElement2_CurrentStateChanged);
+            mediaElementDeckA.CurrentStateChanged += new RoutedEventHandler(mediaElementDeckA_CurrentStateChanged);
+            mediaElementDeckB.CurrentStateChanged += new RoutedEventHandler(mediaElementDeckB_CurrentStateChanged);
             mediaElementDeckA.DownloadProgressChanged += new RoutedEventHandler(mediaElementDeckA_DownloadProgressChanged);
             mediaElementDeckB.DownloadProgressChanged += new RoutedEventHandler(mediaElementDeckB_DownloadProgressChanged);
             mediaElementDeckA.MediaEnded += new RoutedEventHandler(mediaElementDeckA_MediaEnded);
@@ -62,8 +62,8 @@ namespace SilverlightApplication1
 
         private void DissconnectEvents()
         {
-            mediaElementDeckA.CurrentStateChanged -= new RoutedEventHandler(mediaElement1_CurrentStateChanged);
-            mediaElementDeckB.CurrentStateChanged -= new RoutedEventHandler(mediaElement2_CurrentStateChanged);
+            mediaElementDeckA.CurrentStateChanged -= new RoutedEventHandler(mediaElementDeckA_CurrentStateChanged);
+            mediaElementDeckB.CurrentStateChanged -= new RoutedEventHandler(mediaElementDeckB_CurrentStateChanged);
             mediaElementDeckA.DownloadProgressChanged -= new RoutedEventHandler(mediaElementDeckA_DownloadProgressChanged);
             mediaElementDeckB.DownloadProgressChanged -= new RoutedEventHandler(mediaElementDeckB_DownloadProgressChanged);
             mediaElementDeckA.MediaEnded -= new RoutedEventHandler(mediaElementDeckA_MediaEnded);
@@ -338,7 +338,7 @@ namespace SilverlightApplication1
             }
         }
 
-        private void mediaElement1_CurrentStateChanged(object sender, RoutedEventArgs e)
+        private void mediaElementDeckA_CurrentStateChanged(object sender, RoutedEventArgs e)
         {
             if (mediaElementDeckA.CurrentState == System.Windows.Media.MediaElementState.Playing && PlayingDeckA==true)
             {
@@ -349,7 +349,7 @@ namespace SilverlightApplication1
             }
         }
 
-        private void mediaElement2_CurrentStateChanged(object sender, RoutedEventArgs e)
+        private void mediaElementDeckB_CurrentStateChanged(object sender, RoutedEventArgs e)
         {
             if (mediaElementDeckB.CurrentState == System.Windows.Media.MediaElementState.Playing && PlayingDeckA == false)
             {
