@@ -77,14 +77,14 @@ namespace SilverlightApplication1
         private void listBoxFolders_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // An empty entry means go up one level: the page URL is cut back to its last slash.
-            if(folders[listBoxFolders.SelectedIndex].ToString()=="")
+            if(folders[listBoxFolders.SelectedIndex]=="")
             {
                 string prefix = HtmlPage.Document.DocumentUri.AbsoluteUri.Substring(0, HtmlPage.Document.DocumentUri.AbsoluteUri.LastIndexOf("/"));
 
                 HtmlPage.Window.Navigate(new Uri(prefix));
             }
             else
-                HtmlPage.Window.Navigate(new Uri(HtmlPage.Document.DocumentUri, folders[listBoxFolders.SelectedIndex].ToString()));
+                HtmlPage.Window.Navigate(new Uri(HtmlPage.Document.DocumentUri, folders[listBoxFolders.SelectedIndex]));
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace SilverlightApplication1
                 // Detached so the selection change only highlights the new track; the handler
                 // would otherwise reload it through the play button logic.
                 listBoxSongs.SelectionChanged -= new SelectionChangedEventHandler(listBoxSongs_SelectionChanged);
-                listBoxSongs.SelectedItem = (listBoxSongs.Items[CurrentlyPlaying]);
+                listBoxSongs.SelectedItem = listBoxSongs.Items[CurrentlyPlaying];
                 listBoxSongs.SelectionChanged += new SelectionChangedEventHandler(listBoxSongs_SelectionChanged);
 
                 // Flipped before the download handler runs below, because that handler only
@@ -139,7 +139,7 @@ namespace SilverlightApplication1
                 sliderSeek.Value = 0.0;
                 sliderSeekBackground.Value = 0.0;
                 listBoxSongs.SelectionChanged -= new SelectionChangedEventHandler(listBoxSongs_SelectionChanged);
-                listBoxSongs.SelectedItem = (listBoxSongs.Items[CurrentlyPlaying]);
+                listBoxSongs.SelectedItem = listBoxSongs.Items[CurrentlyPlaying];
                 listBoxSongs.SelectionChanged += new SelectionChangedEventHandler(listBoxSongs_SelectionChanged);
                 PlayingDeckA = true;
 
@@ -191,14 +191,14 @@ namespace SilverlightApplication1
             {
                 // Trailing zeros of the fractional seconds are trimmed, so 00:01:05.5000000 shows
                 // as 00:01:05.5 and a whole second such as 00:01:00 stays as it is.
-                textBlockTime.Text = mediaElementDeckA.Position.ToString(@"hh\:mm\:ss\.FFFFFFF").TrimEnd((char)'.');
+                textBlockTime.Text = mediaElementDeckA.Position.ToString(@"hh\:mm\:ss\.FFFFFFF").TrimEnd('.');
                 // Only the background slider follows playback; moving sliderSeek here would raise
                 // ValueChanged and seek.
                 sliderSeekBackground.Value = mediaElementDeckA.Position.TotalSeconds;
             }
             else
             {
-                textBlockTime.Text = mediaElementDeckB.Position.ToString(@"hh\:mm\:ss\.FFFFFFF").TrimEnd((char)'.');
+                textBlockTime.Text = mediaElementDeckB.Position.ToString(@"hh\:mm\:ss\.FFFFFFF").TrimEnd('.');
                 sliderSeekBackground.Value = mediaElementDeckB.Position.TotalSeconds;
             }
 
@@ -258,7 +258,7 @@ namespace SilverlightApplication1
             {
                 // Selecting the first track raises SelectionChanged, but ConnectEvents runs only
                 // after this, so nothing plays yet.
-                listBoxSongs.SelectedItem = (listBoxSongs.Items[0]);
+                listBoxSongs.SelectedItem = listBoxSongs.Items[0];
             }
         }
 
@@ -392,13 +392,13 @@ namespace SilverlightApplication1
             if (PlayingDeckA)
             {
                 mediaElementDeckA.Pause();
-                mediaElementDeckA.Position = TimeSpan.FromSeconds((System.Convert.ToDouble(sliderSeek.Value)));
+                mediaElementDeckA.Position = TimeSpan.FromSeconds(sliderSeek.Value);
                 mediaElementDeckA.Play();
             }
             else
             {
                 mediaElementDeckB.Pause();
-                mediaElementDeckB.Position = TimeSpan.FromSeconds((System.Convert.ToDouble(sliderSeek.Value)));
+                mediaElementDeckB.Position = TimeSpan.FromSeconds(sliderSeek.Value);
                 mediaElementDeckB.Play();
             }
         }
